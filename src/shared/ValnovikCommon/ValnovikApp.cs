@@ -1,0 +1,13 @@
+using System.Windows.Forms;
+
+namespace Valnovik.Common;
+
+/// <summary>Windows Forms start-up settings, called once before the first window.</summary>
+public static class ValnovikApp
+{
+    public static void Initialize()
+    {
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+    }
+}
