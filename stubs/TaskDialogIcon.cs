@@ -1,12 +1,8 @@
 // Stand-in for System.Windows.Forms.TaskDialogIcon (.NET 5+), which .NET Framework and Mono lack.
 namespace System.Windows.Forms;
 
-/// <summary>A dialog's icon, carried as the matching MessageBoxIcon.</summary>
-public sealed class TaskDialogIcon
+/// <summary>A dialog's icon, as the matching MessageBoxIcon.</summary>
+public sealed record TaskDialogIcon(MessageBoxIcon MessageBoxIcon)
 {
-    TaskDialogIcon(MessageBoxIcon icon) => MessageBoxIcon = icon;
-
-    public MessageBoxIcon MessageBoxIcon { get; }
-
     public static readonly TaskDialogIcon Warning = new(MessageBoxIcon.Warning);
 }

@@ -5,30 +5,27 @@ namespace RetroPocket.Tests;
 
 public sealed class CatalogTests
 {
-    static AdvancedCatalog Catalog(params LockedFeature[] features) => new(Program.Product, "Play more.", features);
+    static AdvancedCatalog Catalog(params LockedFeature[] features) => new(Program.Product, "", features);
 
     [Fact]
     public void EachEntryNeedsAnIdATitleADetailAndAnIdOfItsOwn()
     {
-        foreach (var bad in new[] { null!, new LockedFeature(" ", "Themes", "More colours."), new("themes", "", "More colours."), new("themes", "Themes", " ") })
+        foreach (var bad in new[] { [null!], [new(" ", "T", "D")], [new("a", "", "D")], [new("a", "T", " ")], new LockedFeature[] { new("a", "T", "D"), new("a", "U", "E") } })
             Assert.Throws<ArgumentException>(() => Catalog(bad));
-        Assert.Throws<ArgumentException>(() => Catalog(new("themes", "Themes", "More colours."), new("themes", "Skins", "More skins.")));
     }
 
     [Fact]
     public void GroupsRunInFirstSeenOrderUnderTrimmedTitles()
     {
-        var catalog = Catalog(new("a", "A", "One.", "Play "), new("b", "B", "Two."), new("c", "C", "Three.", "Play"));
-        Assert.Equal(new[] { "Play", "" }, catalog.Groups.Select(g => g.Title));
-        Assert.Equal(new[] { "a", "c" }, catalog.Groups[0].Features.Select(f => f.Id));
+        var groups = Catalog(new("a", "A", "D", "Play "), new("b", "B", "D"), new("c", "C", "D", "Play")).Groups;
+        Assert.Equal("Play: a c, : b", string.Join(", ", groups.Select(g => g.Title + ": " + string.Join(" ", g.Features.Select(f => f.Id)))));
     }
 
     [Fact]
-    public void LookupIsByExactIdAndAMissOnesNamesTheProduct()
+    public void LookupIsByExactIdAndAMissNamesTheProduct()
     {
-        var catalog = Catalog(new LockedFeature("themes", "Themes", "More colours."));
-        Assert.Equal("Themes", catalog.Get("themes").Title);
-        Assert.False(catalog.Contains("Themes"));
-        Assert.Contains("Retro Pocket", Assert.Throws<KeyNotFoundException>(() => catalog.Get("Themes")).Message);
+        var catalog = Catalog(new LockedFeature("a", "A", "D"));
+        Assert.True(catalog.Get("a").Title == "A" && !catalog.Contains("A"));
+        Assert.Contains("Retro Pocket", Assert.Throws<KeyNotFoundException>(() => catalog.Get("A")).Message);
     }
 }

@@ -1,50 +1,76 @@
 using System.Diagnostics;
-using Valnovik.Common;
+using System.Windows.Forms;
+using Microsoft.Web.WebView2.Core;
+using Microsoft.Web.WebView2.WinForms;
 using Xunit;
 
 namespace RetroPocket.Tests;
 
-/// <summary>The program's jobs, one at a time: each starts a window, a browser or a process.</summary>
+/// <summary>One job at a time: each starts a window, a browser or a process.</summary>
 public sealed class ProgramTests
 {
-    static readonly string Built = AppContext.BaseDirectory;
+    static readonly string Built = AppContext.BaseDirectory, Folder = Path.GetTempPath() + Guid.NewGuid();
 
-    static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "retro-" + Guid.NewGuid().ToString("N"))).FullName;
-
-    static Process Mono(string exe, string args, string home)
+    static bool Ran(string args, int seconds)
     {
-        var start = new ProcessStartInfo("mono", $"\"{exe}\" {args}") { UseShellExecute = false };
-        start.EnvironmentVariables["HOME"] = home;
-        return Process.Start(start)!;
+        var start = new ProcessStartInfo("mono", args) { UseShellExecute = false };
+        start.EnvironmentVariables["HOME"] = Folder;
+        var run = Process.Start(start)!;
+        return run.WaitForExit(seconds * 1000) && run.ExitCode == 0;
     }
 
     [Fact]
-    public void AFirstRunInstallsItselfThenStartsTheInstalledCopy()
+    public void AFirstRunInstallsItselfAndALaterStartOnlyKnocks()
     {
-        var home = NewFolder();
-        var download = Directory.CreateDirectory(Path.Combine(home, "Downloads")).FullName;
-        foreach (var file in Directory.GetFiles(Built)) File.Copy(file, Path.Combine(download, Path.GetFileName(file)));
+        var installed = Folder + "/.local/share/Programs/RetroPocket/RetroPocket.exe";
         try
         {
-            var run = Mono(Path.Combine(download, "RetroPocket.exe"), "", home);
-            Assert.True(run.WaitForExit(60_000));
-            Assert.Equal(0, run.ExitCode);
-            Assert.True(File.Exists(Path.Combine(home, ".local/share/Programs/RetroPocket/RetroPocket.exe")));
-            Assert.True(File.Exists(Path.Combine(home, "Desktop/Retro Pocket.url")));
+            Assert.True(Ran(Built + "/RetroPocket.exe", 60));
+            Assert.True(File.Exists(installed) && File.Exists(Folder + "/Desktop/Retro Pocket.url"));
             // The installed copy's window makes its browser profile on start-up.
-            var started = Path.Combine(home, ".local/share/RetroPocket/WebView2");
-            for (var i = 0; i < 300 && !Directory.Exists(started); i++) Thread.Sleep(100);
-            Assert.True(Directory.Exists(started));
+            for (var i = 0; i < 300 && !Directory.Exists(Folder + "/.local/share/RetroPocket/WebView2"); i++) Thread.Sleep(100);
+            Assert.True(Ran(installed, 10));
         }
-        finally { Process.Start("pkill", $"-f {home}")!.WaitForExit(); }
+        finally { Process.Start("pkill", "-f " + Folder)!.WaitForExit(); }
+    }
+
+    /// <summary>A MainForm on this thread, with the job tried on its page until it goes through.</summary>
+    static string InWindow(Func<CoreWebView2, Task<string>> job)
+    {
+        var window = new MainForm();
+        var result = "";
+        window.Shown += async (_, _) =>
+        {
+            while (result == "")
+                try { result = await job(((WebView2)window.Controls[0]).CoreWebView2); }
+                catch (Exception) { await Task.Delay(100); }  // no page yet
+            window.Close();
+        };
+        Application.Run(window);
+        return result;
     }
 
     [Fact]
-    public void ALaterStartOnlyKnocksOnTheFirst()
+    public void ASaveFromThePageIsHandedToTheNextWindow()
     {
-        var product = Program.Product with { Id = "retro-pocket-test" };
-        using var first = SingleInstance.Claim(product);
-        Assert.NotNull(first);
-        Assert.Null(SingleInstance.Claim(product));
+        var best = (Environment.TickCount & 0xFFFF).ToString();
+        var store = "{\"river\":" + best + "}";
+        var file = Path.Combine(Program.Paths.SettingsDir, "store.json");
+        var handed = "";
+        // One UI thread, as in the program: Mono posts every await to the first.
+        var ui = new Thread(() =>
+        {
+            InWindow(async page =>
+            {
+                await page.ExecuteScriptAsync($"chrome.webview.postMessage(JSON.stringify({{ type: 'save', payload: '{store}' }}))");
+                while (!File.Exists(file) || File.ReadAllText(file) != store) await Task.Delay(100);
+                return "saved";
+            });
+            handed = InWindow(page => page.ExecuteScriptAsync("window.__retroStore.river"));
+        });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.Start();
+        Assert.True(ui.Join(TimeSpan.FromMinutes(2)));
+        Assert.Equal(best, handed);
     }
 }

@@ -1,6 +1,6 @@
 namespace Valnovik.Common;
 
-/// <summary>A product's own folders: settings (roaming), local data, and where it is installed.</summary>
+/// <summary>A product's folders: settings (roaming), local data and its install folder.</summary>
 public sealed record AppPaths(string SettingsDir, string LocalDataDir, string InstallDir)
 {
     public static AppPaths ForCurrentUser(ProductInfo product)

@@ -3,8 +3,7 @@ using System.Reflection;
 
 namespace Valnovik.Common;
 
-/// <summary>First run from anywhere: copy the program into its install folder, add its shortcuts,<para/>
-/// start the installed copy and let this one end.</summary>
+/// <summary>Installs a program on its first run.</summary>
 public static class SelfInstall
 {
     /// <summary>True when this is the installed copy; false when the caller should exit.</summary>
@@ -13,8 +12,7 @@ public static class SelfInstall
         var exe = Assembly.GetEntryAssembly()!.Location;
         var from = Path.GetDirectoryName(exe)!;
         var to = AppPaths.ForCurrentUser(product).InstallDir;
-        if (string.Equals(Path.GetFullPath(from).TrimEnd(Path.DirectorySeparatorChar), Path.GetFullPath(to).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
-            return true;
+        if (string.Equals(Path.GetFullPath(from), Path.GetFullPath(to), StringComparison.OrdinalIgnoreCase)) return true;
 
         Directory.CreateDirectory(to);
         foreach (var file in Directory.GetFiles(from, "*.dll").Concat(Directory.GetFiles(from, Path.GetFileName(exe) + "*")))
@@ -25,8 +23,7 @@ public static class SelfInstall
         foreach (var dir in new[] { folders.StartMenuPrograms, folders.Desktop }.Where(d => d != ""))
         {
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, product.ShortcutName + ".url"),
-                $"[InternetShortcut]\r\nURL={new Uri(installed).AbsoluteUri}\r\nIconFile={installed}\r\nIconIndex=0\r\n");
+            File.WriteAllText(Path.Combine(dir, product.ShortcutName + ".url"), $"[InternetShortcut]\r\nURL={new Uri(installed).AbsoluteUri}\r\n");
         }
 
         Process.Start(new ProcessStartInfo(installed, string.Join(" ", args.Select(a => "\"" + a + "\""))) { UseShellExecute = false });

@@ -3,27 +3,26 @@ using System.Windows.Forms;
 
 namespace Valnovik.Common;
 
-/// <summary>One running copy a user: the first claims a named pipe, a later start knocks on it and ends.</summary>
+/// <summary>One running copy a user, over a named pipe.</summary>
 public sealed class SingleInstance : IDisposable
 {
     readonly NamedPipeServerStream _pipe;
 
     SingleInstance(NamedPipeServerStream pipe) => _pipe = pipe;
 
-    static string PipeName(ProductInfo product) => "Valnovik." + product.Id + "." + Environment.UserName;
-
-    /// <summary>This instance's claim, or null when another one runs (it is asked to come forward).</summary>
+    /// <summary>This copy's claim, or null when another runs (it is asked to come forward).</summary>
     public static SingleInstance? Claim(ProductInfo product)
     {
+        var name = "Valnovik." + product.Id + "." + Environment.UserName;
         try
         {
-            using var knock = new NamedPipeClientStream(".", PipeName(product), PipeDirection.Out);
+            using var knock = new NamedPipeClientStream(".", name, PipeDirection.Out);
             knock.Connect(300);
             knock.WriteByte(1);
             return null;
         }
-        catch (Exception ex) when (ex is TimeoutException or IOException) { /* nobody there: claim it */ }
-        return new(new NamedPipeServerStream(PipeName(product), PipeDirection.In, 1));
+        catch (Exception ex) when (ex is TimeoutException or IOException) { /* nobody there */ }
+        return new(new NamedPipeServerStream(name, PipeDirection.In, 1));
     }
 
     /// <summary>Runs the action on the window's UI thread at each later start.</summary>

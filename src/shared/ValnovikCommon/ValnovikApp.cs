@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 namespace Valnovik.Common;
 
-/// <summary>Windows Forms start-up settings, called once before the first window.</summary>
+/// <summary>Windows Forms start-up, before the first window.</summary>
 public static class ValnovikApp
 {
     public static void Initialize()

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 namespace Valnovik.Common;
 
-/// <summary>The few dialogs a program shows.</summary>
 public static class ValnovikDialogs
 {
     /// <summary>A modal note with an OK button: the heading, then the text.</summary>
