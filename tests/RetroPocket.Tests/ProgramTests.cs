@@ -73,4 +73,13 @@ public sealed class ProgramTests
         Assert.True(ui.Join(TimeSpan.FromMinutes(2)));
         Assert.Equal(best, handed);
     }
+
+    [Fact]
+    public void TheSelfTestPassesAndTakesItsPictures()
+    {
+        Assert.True(Ran($"{Built}/RetroPocket.exe --selftest {Folder}/selftest", 120));
+        var report = File.ReadAllText(Folder + "/selftest/selftest-report.txt");
+        Assert.True(report.Contains("RETRO-SELFTEST ALL PASS") && report.Contains("PASS full screen"), report);
+        Assert.Equal(4, Directory.GetFiles(Folder + "/selftest", "*.png").Length);
+    }
 }
