@@ -6,7 +6,6 @@ using Xunit;
 
 namespace RetroPocket.Tests;
 
-/// <summary>One job at a time: each starts a window, a browser or a process.</summary>
 public sealed class ProgramTests
 {
     static readonly string Built = AppContext.BaseDirectory, Folder = Path.GetTempPath() + Guid.NewGuid();
