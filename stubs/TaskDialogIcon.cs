@@ -1,8 +1,7 @@
 // Stand-in for System.Windows.Forms.TaskDialogIcon (.NET 5+), which .NET Framework and Mono lack.
 namespace System.Windows.Forms;
 
-/// <summary>A dialog's icon, as the matching MessageBoxIcon.</summary>
-public sealed record TaskDialogIcon(MessageBoxIcon MessageBoxIcon)
+public sealed class TaskDialogIcon
 {
-    public static readonly TaskDialogIcon Warning = new(MessageBoxIcon.Warning);
+    public static readonly TaskDialogIcon Warning = new();
 }

@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using System.Reflection;
+using System.Windows.Forms;
 
 namespace Valnovik.Common;
 
@@ -9,14 +9,18 @@ public static class SelfInstall
     /// <summary>True when this is the installed copy; false when the caller should exit.</summary>
     public static bool Run(ProductInfo product, string[] args)
     {
-        var exe = Assembly.GetEntryAssembly()!.Location;
+        var exe = Application.ExecutablePath;
         var from = Path.GetDirectoryName(exe)!;
         var to = AppPaths.ForCurrentUser(product).InstallDir;
         if (string.Equals(Path.GetFullPath(from), Path.GetFullPath(to), StringComparison.OrdinalIgnoreCase)) return true;
 
         Directory.CreateDirectory(to);
-        foreach (var file in Directory.GetFiles(from, "*.dll").Concat(Directory.GetFiles(from, Path.GetFileName(exe) + "*")))
-            File.Copy(file, Path.Combine(to, Path.GetFileName(file)), overwrite: true);
+        foreach (var file in Directory.GetFiles(from, "*.dll", SearchOption.AllDirectories).Concat(Directory.GetFiles(from, Path.GetFileNameWithoutExtension(exe) + "*")))
+        {
+            var copy = to + file.Substring(from.Length);
+            Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
+            File.Copy(file, copy, overwrite: true);
+        }
         var installed = Path.Combine(to, Path.GetFileName(exe));
 
         var folders = UserFolders.Current();
