@@ -14,7 +14,6 @@ public static class SelfInstall
         var to = AppPaths.ForCurrentUser(product).InstallDir;
         if (string.Equals(Path.GetFullPath(from), Path.GetFullPath(to), StringComparison.OrdinalIgnoreCase)) return true;
 
-        Directory.CreateDirectory(to);
         foreach (var file in Directory.GetFiles(from, "*.dll", SearchOption.AllDirectories).Concat(Directory.GetFiles(from, Path.GetFileNameWithoutExtension(exe) + "*")))
         {
             var copy = to + file.Substring(from.Length);
