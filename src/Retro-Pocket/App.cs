@@ -17,7 +17,7 @@ static class Program
     );
     internal static readonly AppPaths Paths = AppPaths.ForCurrentUser(Product);
 
-    /// <summary>--selftest DIR: run with no installer, drive the real form, write selftest-report.txt<para/>
+    /// <summary>--selftest DIR: run with no installer, drive the real form, write selftest-report.txt
     /// and the pictures into DIR, then close.</summary>
     internal static string? SelfTestDir;
     [STAThread]

@@ -10,7 +10,7 @@ using WinForms = System.Windows.Forms;
 
 namespace RetroPocket;
 
-/// <summary>The window: a host for the bundled web games, served over a virtual domain right out of<para/>
+/// <summary>The window: a host for the bundled web games, served over a virtual domain right out of
 /// this EXE.</summary>
 sealed class MainForm : WinForms.Form
 {
@@ -22,7 +22,7 @@ sealed class MainForm : WinForms.Form
         [".png"] = "image/png", [".svg"] = "image/svg+xml",
     };
 
-    /// <summary>The saves live in one small file, written only on the page's explicit save<para/>
+    /// <summary>The saves live in one small file, written only on the page's explicit save
     /// (crash-safe: written whole, then moved).</summary>
     string StoreFile => Path.Combine(Program.Paths.SettingsDir, "store.json");
 
@@ -77,7 +77,7 @@ sealed class MainForm : WinForms.Form
         cw.Settings.IsGeneralAutofillEnabled = false;
         cw.Settings.IsSwipeNavigationEnabled = false;
 
-        // The web app can only ever reach its own files: one virtual domain, every request<para/>
+        // The web app can only ever reach its own files: one virtual domain, every request
         // served from the resources embedded in this EXE.
         cw.AddWebResourceRequestedFilter($"https://{Host}/*", CoreWebView2WebResourceContext.All, CoreWebView2WebResourceRequestSourceKinds.All);
         cw.WebResourceRequested += (_, e) =>
@@ -108,7 +108,7 @@ sealed class MainForm : WinForms.Form
         // Dead browser process: bring the page back by itself so no one finds it broken.
         cw.ProcessFailed += (_, _) => cw.Reload();
 
-        // The saves, read into the page before any game code runs; a save message from the page<para/>
+        // The saves, read into the page before any game code runs; a save message from the page
         // writes them straight back onto that file.
         await cw.AddScriptToExecuteOnDocumentCreatedAsync("window.__retroStore = " + SavedStore() + ";");
 
@@ -157,7 +157,7 @@ sealed class MainForm : WinForms.Form
             SuspendLayout();
             if (on)
             {
-                // Remember where the window was, then go borderless over the whole screen<para/>
+                // Remember where the window was, then go borderless over the whole screen
                 // (unmaximizing first).
                 _wasState = WindowState;
                 _wasBounds = WindowState == WinForms.FormWindowState.Normal ? Bounds : RestoreBounds;
@@ -177,7 +177,7 @@ sealed class MainForm : WinForms.Form
         _ = _web.CoreWebView2?.ExecuteScriptAsync($"window.__setFullscreen && window.__setFullscreen({(_full ? "true" : "false")})");
     }
 
-    /// <summary>Self-test pictures, taken at the end into the test folder, then a full-screen check<para/>
+    /// <summary>Self-test pictures, taken at the end into the test folder, then a full-screen check
     /// appended to the report, then Close().</summary>
     async Task PicturesThenQuit()
     {

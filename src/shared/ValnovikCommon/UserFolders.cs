@@ -1,6 +1,6 @@
 namespace Valnovik.Common;
 
-/// <summary>The user folders the installer reads: Local Application Data, Roaming,<para/>
+/// <summary>The user folders the installer reads: Local Application Data, Roaming,
 /// the Start Menu Programs folder and the Desktop.</summary>
 public sealed record UserFolders(string LocalAppData, string RoamingAppData, string StartMenuPrograms = "", string Desktop = "")
 {
